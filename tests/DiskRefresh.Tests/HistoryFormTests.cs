@@ -1,0 +1,21 @@
+using System.Windows.Forms;
+using Xunit;
+
+namespace DiskRefresh.Tests
+{
+  /// <summary>
+  /// 改版履歴フォームのテストです。
+  /// </summary>
+  public class HistoryFormTests
+  {
+    [Fact]
+    public void ShowsHistoryFromResourcesAndOkClosesIt()
+    {
+      HistoryForm form = new HistoryForm();
+      form.Show();
+      Assert.StartsWith("Ver 1.0.0", form.Controls["HistoryTextBox"].Text);
+      ((Button)form.Controls["OKButton"]).PerformClick();
+      Assert.True(form.IsDisposed);
+    }
+  }
+}
