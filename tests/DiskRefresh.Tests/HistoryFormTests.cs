@@ -8,6 +8,9 @@ namespace DiskRefresh.Tests
   /// </summary>
   public class HistoryFormTests
   {
+    /// <summary>
+    /// 改版履歴がリソースから表示され、OKで閉じることを確かめます。
+    /// </summary>
     [Fact]
     public void ShowsHistoryFromResourcesAndOkClosesIt()
     {

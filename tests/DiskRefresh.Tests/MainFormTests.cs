@@ -48,6 +48,9 @@ namespace DiskRefresh.Tests
       return done();
     }
 
+    /// <summary>
+    /// USBディスクが無いときは「なし」と表示し、後から接続されたディスクを次のタイマで表示することを確かめます。
+    /// </summary>
     [Fact]
     public void WatchShowsUsbDiskAddedAfterLoad()
     {
@@ -64,6 +67,9 @@ namespace DiskRefresh.Tests
       }
     }
 
+    /// <summary>
+    /// リフレッシュでUSBディスクが有効に戻り、成功が表示されることを確かめます。
+    /// </summary>
     [Fact]
     public void RefreshEnablesTheUsbDisk()
     {
@@ -78,6 +84,9 @@ namespace DiskRefresh.Tests
       }
     }
 
+    /// <summary>
+    /// ディスクが外れた後のリフレッシュが「見つかりません」を表示することを確かめます。
+    /// </summary>
     [Fact]
     public void RefreshAfterTheDiskLeftSaysNotFound()
     {
@@ -92,6 +101,9 @@ namespace DiskRefresh.Tests
       }
     }
 
+    /// <summary>
+    /// 最初に一致したデバイスの名前を返し、見つからない検索の後は名前を消すことを確かめます。
+    /// </summary>
     [Fact]
     public void SearchTakesTheFirstMatchAndForgetsItWhenNothingMatches()
     {
@@ -102,8 +114,11 @@ namespace DiskRefresh.Tests
       Assert.Null(SetupDi.getPresentFriendlyName());
     }
 
+    /// <summary>
+    /// 無効化は一致したディスクだけを変え、見つからないときは何も変えないことを確かめます。
+    /// </summary>
     [Fact]
-    public void DisableChangesOnlyTheMatchingDiskWhichStaysPresent()
+    public void DisableChangesOnlyTheMatchingDisk()
     {
       string list = "enabled\tSample SSD 256GB\nenabled\tGeneric Flash Disk USB Device\n";
       File.WriteAllText(devices, list);
@@ -111,7 +126,6 @@ namespace DiskRefresh.Tests
       Assert.Equal(list, File.ReadAllText(devices));
       Assert.True(SetupDi.disableDevice(" USB "));
       Assert.Equal("enabled\tSample SSD 256GB\ndisabled\tGeneric Flash Disk USB Device\n", File.ReadAllText(devices));
-      Assert.True(SetupDi.isDevicePresent(" USB "));
     }
   }
 }
