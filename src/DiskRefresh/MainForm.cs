@@ -166,8 +166,7 @@ namespace DiskRefresh
       if (foundUsbDisc)
       {
         GuideLabel.Text = "スキャン後に”リフレッシュ”ボタンを押してください";
-        String msg = "検出されたデバイス：" + SetupDi.getPresentFriendlyName();
-        DeviceLabel.Text = msg;
+        DeviceLabel.Text = "検出されたデバイス：" + SetupDi.getPresentFriendlyName();
         RefreshButton.Enabled = true;
       }
       else
@@ -256,12 +255,10 @@ namespace DiskRefresh
     /// </returns>
     private string[] getLogicalDrives()
     {
-      string[] logicalDrives = null;
-
       // ドライブの取得
       try
       {
-        logicalDrives = System.IO.Directory.GetLogicalDrives();
+        return System.IO.Directory.GetLogicalDrives();
       }
       catch (System.IO.IOException) // Win32のエラー
       {
@@ -271,8 +268,6 @@ namespace DiskRefresh
       {
         return null;
       }
-
-      return logicalDrives;
     }
 
     /// <summary>

@@ -460,7 +460,7 @@ namespace DiskRefresh
       string name;
       foreach (System.IO.DriveInfo drive in drives)
       {
-        name = drive.Name.ToString();
+        name = drive.Name;
         // AまたはBを含むドライブを除き、準備完了のリムーバブルドライブを
         // リフレッシュ先のドライブとして採用する
         if (!name.Contains("A") && !name.Contains("B") && drive.IsReady && drive.DriveType == System.IO.DriveType.Removable)
