@@ -216,13 +216,13 @@ namespace DiskRefresh
       // enabledLogicalDrivesとは違うドライブの取得
       bool isDisabledLogicalDrives;
       // The drive letter that comes back is the only entry not found in the disabled-state list.
-      foreach (string specialDrive in tmpLogicalDrives)
+      foreach (string logicalDrive in tmpLogicalDrives)
       {
         // リフレッシュ中のドライブが更新のタイミング悪くとれたならスルー
         isDisabledLogicalDrives = false;
-        foreach (string disId in disabledLogicalDrives)
+        foreach (string disabledDrive in disabledLogicalDrives)
         {
-          if (specialDrive.Equals(disId))
+          if (logicalDrive.Equals(disabledDrive))
           {
             // リフレッシュ中のドライブ文字
             isDisabledLogicalDrives = true;
@@ -239,8 +239,8 @@ namespace DiskRefresh
         RefreshTimer.Enabled = false;
 
         // リフレッシュ後のドライブがすでに開かれているか否かチェックして開かれていないとき開く
-        if (!isOpenDrive(specialDrive, out hWnd))
-          Process.Start(specialDrive);
+        if (!isOpenDrive(logicalDrive, out hWnd))
+          Process.Start(logicalDrive);
         Close();
         break;
       }
